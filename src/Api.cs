@@ -11,7 +11,12 @@ namespace NovelP
 {
     public class Api
     {
-        string BaseUrl = "http://www.52sobook.com/";
+        public string BaseUrl { get; set; } = "http://www.52sobook.com/";
+
+        static Api()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
 
         public async Task<List<SearchResult>> Search(string bookname)
         {

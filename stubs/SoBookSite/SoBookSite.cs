@@ -37,7 +37,6 @@ namespace SoBookSite
 
         public static void Start(string prefix, string booksFile)
         {
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             var books = JsonSerializer.Deserialize<List<Book>>(File.ReadAllText(booksFile), new JsonSerializerOptions { IncludeFields = true });
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
@@ -59,7 +58,7 @@ namespace SoBookSite
 
         static string Page(List<Book> books, Uri url)
         {
-            var query = HttpUtility.ParseQueryString(url.Query, Encoding.GetEncoding("gb2312"));
+            var query = HttpUtility.ParseQueryString(url.Query, CodePagesEncodingProvider.Instance.GetEncoding("gb2312"));
             var path = url.AbsolutePath.Trim('/').Split('/');
             if (path[0] == "pdnovel.php" && query["mod"] == "search")
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -12,6 +13,10 @@ namespace NovelP.Tests
     {
         static readonly Api api = StartSite();
 
+        // Started before any page is parsed: AngleSharp registers the code pages when it parses,
+        // which would hide a Search that does not register them itself.
+        static readonly Task<List<SearchResult>> starSearch = api.Search("星河");
+
         static Api StartSite()
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
@@ -25,7 +30,7 @@ namespace NovelP.Tests
         [Fact]
         public async Task SearchWalksEveryResultPage()
         {
-            var found = await api.Search("星河");
+            var found = await starSearch;
 
             Assert.Equal(new[]
             {

@@ -154,12 +154,12 @@ namespace NovelP
                         var link = item.GetAttribute("href");
                         var chapterName = HttpUtility.HtmlDecode(item.InnerText);
 
-                        Chapter d = new Chapter()
+                        Chapter chapter = new Chapter()
                         {
                             ChapterName = chapterName,
                             Link = link
                         };
-                        result.Add(d);
+                        result.Add(chapter);
                     }
                 }
 

@@ -19,10 +19,10 @@ namespace NovelP.Tests
 
         static Api StartSite()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var prefix = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var prefix = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
             SoBookSite.Site.Start(prefix, "books.json");
             return new Api { BaseUrl = prefix };
         }
